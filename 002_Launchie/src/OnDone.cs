@@ -1,0 +1,3 @@
+namespace Launchie {
+	public delegate void OnDone();	
+}

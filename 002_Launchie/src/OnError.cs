@@ -1,0 +1,5 @@
+using System;
+
+namespace Launchie {
+	public delegate void OnError(Exception ex);	
+}
