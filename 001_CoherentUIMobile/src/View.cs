@@ -34,6 +34,13 @@ namespace Coherent.UI.Mobile
         }
 
         /// <summary>
+        /// Creates a native view from the creation settings and loads path. The view owns its
+        /// native object, so Dispose deletes it.
+        /// </summary>
+        public View(ViewInfo info, string path) : this((PlatformDetector.IsMac) ? CoherentUI_NativePINVOKE_iOS.new_View(ViewInfo.getCPtr(info), path) : CoherentUI_NativePINVOKE_Android.new_View(ViewInfo.getCPtr(info), path), true) {
+        }
+
+        /// <summary>
         /// A null wrapper becomes a zero handle, so native calls receive a null pointer instead of
         /// a NullReferenceException being thrown here.
         /// </summary>
