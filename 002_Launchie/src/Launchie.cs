@@ -163,8 +163,8 @@ namespace Launchie
                 HttpWebResponse httpResponse;
                 httpRequest = (HttpWebRequest)HttpWebRequest.Create(new Uri(_url + "/" + _currentVersion + "_" + _availableVersion + "/patch.zip"));
                 httpResponse = (HttpWebResponse)httpRequest.GetResponse();
-                httpResponse.Close();
                 double size = Convert.ToDouble(httpResponse.ContentLength);
+                httpResponse.Close();
                 long downloaded = 0;
                 DirectoryInfo directoryInfo = new DirectoryInfo("__patch");
                 if (directoryInfo.Exists) {
@@ -267,6 +267,13 @@ namespace Launchie
                     }
                 };
                 wc.DownloadDataCompleted += (sender, e) => {
+                    if (e.Error != null) {
+                        if (debug) {
+                            File.AppendAllText("crafty_error.txt", e.Error.ToString() + "\n\n");
+                        }
+                        _onError(e.Error);
+                        return;
+                    }
                     _progress = 100;
                     if(_onProgress != null) {
                         _onProgress(_progress);
