@@ -88,7 +88,7 @@ namespace Launchie
             FileInfo fInfo = new FileInfo("__del");
             if (fInfo.Exists) {
                 string line;
-                StreamReader sr = new StreamReader(fInfo.OpenRead());
+                using StreamReader sr = new StreamReader(fInfo.OpenRead());
                 while ((line = sr.ReadLine()) != null) {
                     line = line.Replace("\\", _dirsep);
                     FileInfo f = new FileInfo(line);
@@ -209,7 +209,9 @@ namespace Launchie
                 if (debug) {
                     File.AppendAllText("crafty_error.txt", ex.ToString() + "\n\n");
                 }
-                _onError(ex);
+                if (_onError != null) {
+                    _onError(ex);
+                }
             }
 
         }
@@ -235,9 +237,10 @@ namespace Launchie
         public int ForceCheck() {
             try {
                 WebClient wc = new WebClient();
-                WebResponse webResponse = WebRequest.Create(new Uri(_url + "/versions.txt")).GetResponse();
-                StreamReader sr = new StreamReader(webResponse.GetResponseStream());
+                using WebResponse webResponse = WebRequest.Create(new Uri(_url + "/versions.txt")).GetResponse();
+                using StreamReader sr = new StreamReader(webResponse.GetResponseStream());
                 string line;
+                _check = 0;
                 while ((line = sr.ReadLine()) != null) {
                     if (line.StartsWith(_currentVersion + " ", StringComparison.Ordinal)) {
                         _availableVersion = line.Substring(_currentVersion.Length + 1);
@@ -250,7 +253,9 @@ namespace Launchie
                     File.AppendAllText("crafty_error.txt", ex.ToString() + "\n\n");
                 }
                 _check = -1;
-                _onError(ex);
+                if (_onError != null) {
+                    _onError(ex);
+                }
                 return -1;
             }
             _check = 0;
@@ -271,7 +276,9 @@ namespace Launchie
                         if (debug) {
                             File.AppendAllText("crafty_error.txt", e.Error.ToString() + "\n\n");
                         }
-                        _onError(e.Error);
+                        if (_onError != null) {
+                            _onError(e.Error);
+                        }
                         return;
                     }
                     _progress = 100;
@@ -289,7 +296,9 @@ namespace Launchie
                 if (debug) {
                     File.AppendAllText("crafty_error.txt", ex.ToString() + "\n\n");
                 }
-                _onError(ex);
+                if (_onError != null) {
+                    _onError(ex);
+                }
             }
         }
         
@@ -300,10 +309,12 @@ namespace Launchie
         public void Extract() {
             if(!_canExtract || _extracted) return;
             _extracted = true;
+            ZipArchive patchZip = null;
+            FileStream fileOut = null;
             try {
                 int totalFiles = 0;
                 int currentFile = 0;
-                ZipArchive patchZip = ArchiveFactory.Open("__patch" + _dirsep + "patch.zip") as ZipArchive;
+                patchZip = ArchiveFactory.Open("__patch" + _dirsep + "patch.zip") as ZipArchive;
                 foreach (var entry in patchZip.Entries) {
                     if (!entry.IsDirectory) {
                         totalFiles++;
@@ -315,13 +326,12 @@ namespace Launchie
                         long fileSize = entry.Size;
                         FileInfo finfo = new FileInfo(GetPatchEntryPath(filePath.Replace(_dirsep == "/" ? "\\" : "/",  _dirsep != "/" ? "\\" : "/")));
                         Directory.CreateDirectory(finfo.Directory.FullName);
-                        FileStream fileOut;
                         if(finfo.Exists) {
                             fileOut = finfo.Open(FileMode.Truncate);
                         } else {
                             fileOut = finfo.Open(FileMode.CreateNew);
                         }
-                        Stream stream = entry.OpenEntryStream();
+                        using Stream stream = entry.OpenEntryStream();
                         long i = 0;
                         while(i < fileSize) {
                             byte[] bytes = new byte[Math.Min(512, fileSize - i)];
@@ -357,7 +367,11 @@ namespace Launchie
                 if (debug) {
                     File.AppendAllText("crafty_error.txt", ex.ToString() + "\n\n");
                 }
-                _onError(ex);
+                fileOut?.Close();
+                patchZip?.Dispose();
+                if (_onError != null) {
+                    _onError(ex);
+                }
             }
         }
 
@@ -370,7 +384,9 @@ namespace Launchie
                 if (debug) {
                     File.AppendAllText("crafty_error.txt", ex.ToString() + "\n\n");
                 }
-                _onError(ex);
+                if (_onError != null) {
+                    _onError(ex);
+                }
             }
         }
     }
