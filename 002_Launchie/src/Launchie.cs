@@ -4,8 +4,8 @@ using System.Net;
 using System.Threading;
 using System.Runtime.InteropServices;
 
-using CraftyCompress.Archive;
-using CraftyCompress.Archive.Zip;
+using SharpCompress.Archives;
+using SharpCompress.Archives.Zip;
 
 namespace Launchie
 {
@@ -321,7 +321,7 @@ namespace Launchie
                     }
                 }
                 foreach (var entry in patchZip.Entries) {
-                    string filePath = entry.FilePath;
+                    string filePath = entry.Key;
                     if (!entry.IsDirectory) {
                         long fileSize = entry.Size;
                         FileInfo finfo = new FileInfo(GetPatchEntryPath(filePath.Replace(_dirsep == "/" ? "\\" : "/",  _dirsep != "/" ? "\\" : "/")));
