@@ -159,10 +159,8 @@ namespace Launchie
 
         private void Download_async() {
             try {
-                HttpWebRequest httpRequest;
-                HttpWebResponse httpResponse;
-                httpRequest = (HttpWebRequest)HttpWebRequest.Create(new Uri(_url + "/" + _currentVersion + "_" + _availableVersion + "/patch.zip"));
-                httpResponse = (HttpWebResponse)httpRequest.GetResponse();
+                HttpWebRequest httpRequest = (HttpWebRequest)HttpWebRequest.Create(new Uri(_url + "/" + _currentVersion + "_" + _availableVersion + "/patch.zip"));
+                HttpWebResponse httpResponse = (HttpWebResponse)httpRequest.GetResponse();
                 double size = Convert.ToDouble(httpResponse.ContentLength);
                 httpResponse.Close();
                 long downloaded = 0;
@@ -180,13 +178,12 @@ namespace Launchie
                 using (WebClient webClient = new WebClient()) {
                     using (var input = webClient.OpenRead(new Uri(_url + "/" + _currentVersion + "_" + _availableVersion + "/patch.zip"))) {
                         using (FileStream fileStream = File.Open("__patch" + _dirsep + "patch.zip", FileMode.Create, FileAccess.Write, FileShare.None)) {
-                            int num = 0;
-                            byte[] array = new byte[1024];
-                            while ((num = input.Read(array, 0, array.Length)) > 0) {
-                                fileStream.Write(array, 0, num);
-                                downloaded += num;
-                                double read = Convert.ToDouble(downloaded * 100);
-                                _progress = read / size;
+                            int bytesRead;
+                            byte[] buffer = new byte[1024];
+                            while ((bytesRead = input.Read(buffer, 0, buffer.Length)) > 0) {
+                                fileStream.Write(buffer, 0, bytesRead);
+                                downloaded += bytesRead;
+                                _progress = Convert.ToDouble(downloaded * 100) / size;
                                 if (_onProgress != null) {
                                     _onProgress(_progress);
                                 }
@@ -266,7 +263,7 @@ namespace Launchie
             try {
                 WebClient wc = new WebClient();
                 wc.DownloadProgressChanged += (sender, e) => {
-                    _progress = e.ProgressPercentage*1.0;
+                    _progress = e.ProgressPercentage;
                     if(_onProgress != null) {
                         _onProgress(_progress);
                     }
